@@ -1,0 +1,8 @@
+using Ink.Runtime;
+
+public class Thought
+{
+    public Choice choice;
+    public string text;
+    public bool isDefault;
+}

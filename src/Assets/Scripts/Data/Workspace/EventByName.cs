@@ -1,0 +1,6 @@
+[System.Serializable]
+public class EventByName
+{
+    public string name;
+    public Event evt;
+}

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class GameObjectByName
+{
+    public string name;
+    public UnityEngine.GameObject gameObject;
+}

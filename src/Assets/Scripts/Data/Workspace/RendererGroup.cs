@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class RendererGroup : MonoBehaviour
+{
+    public Renderer[] renderers;
+}

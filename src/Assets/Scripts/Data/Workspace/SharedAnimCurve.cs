@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SharedAnimCurve : MonoBehaviour
+{
+    public AnimationCurve curve;
+}

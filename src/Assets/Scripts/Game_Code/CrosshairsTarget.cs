@@ -1,0 +1,21 @@
+using SplineRuntime;
+using Unity.Mathematics;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+public class CrosshairsTarget : MonoBehaviour
+{
+    static readonly int inHash = Animator.StringToHash("In");
+    const string buttonInParam = "In";
+    public Animator animator;
+
+    private void OnTriggerEnter(Collider other)
+    {
+        animator.SetBool(inHash, true);
+    }
+
+    private void OnTriggerExit(Collider other)
+    {
+        animator.SetBool(inHash, false);
+    }
+}

@@ -1,0 +1,35 @@
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
+
+public class InvokeAudioGroup : MonoBehaviour
+{
+    public AssetReference reference;
+
+    public AsyncOperationHandle<GameObject> handle;
+    
+    public void Invoke()
+    {
+        if (handle.IsValid())
+        {
+            OnFinishedLoading(handle);
+            return;
+        }
+        
+        handle = Addressables.LoadAssetAsync<GameObject>(reference);
+        handle.Completed += OnFinishedLoading;
+    }
+
+    void OnFinishedLoading(AsyncOperationHandle<GameObject> handle)
+    {
+        Instantiate(this.handle.Result.GetComponent<AudioGroup>(), transform).PlayRandom();
+    }
+
+    private void OnDestroy()
+    {
+        if (handle.IsValid())
+        {
+            Addressables.Release(handle);
+        }
+    }
+}

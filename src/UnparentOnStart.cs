@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UnparentOnStart : MonoBehaviour
+{
+    void Start()
+    {
+        transform.parent = null;
+    }
+}
