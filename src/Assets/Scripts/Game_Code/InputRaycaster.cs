@@ -327,3 +327,36 @@ public class PointerData
 
     public Ray ray;
 }
+
+public interface IInputReceiver
+{
+    bool enabled { get; set; }
+}
+
+public interface IPointerTap : IInputReceiver
+{
+    void OnPointerTap(PointerData data);
+}
+
+public interface IPointerDown : IInputReceiver
+{
+    void OnPointerDown(PointerData data);
+}
+
+public interface IPointerUp : IInputReceiver
+{
+    void OnPointerUp(PointerData data);
+}
+
+public interface IDrag : IInputReceiver
+{
+    void OnDragStart(DragData data);
+    void OnDrag(DragData data);
+    void OnDragEnd(PointerData data);
+}
+
+public interface IScroll : IInputReceiver
+{
+    void OnScroll(float delta);
+    void OnFinishedScrolling();
+}

@@ -84,6 +84,6 @@ public class Crosshairs : MonoBehaviour, ISaveable
 
     private void OnDisable()
     {
-        SaveToDisk();
+        ((ISaveable)this).SaveToDisk();
     }
 }

@@ -163,7 +163,7 @@ public class Character : MonoBehaviour, ISaveable
 
             onLocationChanged?.Invoke(newLocation);
 
-            SaveToDisk();
+            ((ISaveable)this).SaveToDisk();
         }
     }
 

@@ -84,7 +84,7 @@ public class Player : MonoBehaviour, ISaveable
             character.location.OnPlayerArrived();
         });
 
-        SaveToDisk();
+        ((ISaveable)this).SaveToDisk();
     }
 
     public class SaveData

@@ -581,3 +581,17 @@ public class BBVarAsset
    public string key;
    public AssetReference value;
 }
+
+[Serializable]
+public class SerializedDVars
+{
+   public string name;
+   public string[] stringKeys;
+   public string[] stringValues;
+   public string[] intKeys;
+   public int[] intValues;
+   public string[] floatKeys;
+   public float[] floatValues;
+   public string[] boolKeys;
+   public bool[] boolValues;
+}
