@@ -28,7 +28,7 @@ public class LerpBetweenPoints : MonoBehaviour
     {
         moveTween = this.Move(transform, positions, duration);
         moveTween.easing = easing.curve;
-        moveTween.onFinished = () => Move(this.positions.Reverse().ToArray());
+        moveTween.onFinished = () => Move(positions.Reverse().ToArray());
         moveTween.Start();
     }
 

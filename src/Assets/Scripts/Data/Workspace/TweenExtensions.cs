@@ -133,7 +133,7 @@ public static class TweenExtensions
         var nextDistance = 0f;
         int pointIndex = -1;
 
-        while (nextDistance <= distance)
+        while (nextDistance <= distance && pointIndex + 1 < distances.Length)
         {
             pointIndex++;
             currentDistance = nextDistance;
