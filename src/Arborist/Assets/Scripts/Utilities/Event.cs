@@ -136,6 +136,7 @@ public class Event : MonoBehaviour
             }
             clamped = true;
             temporaryActions?.Invoke();
+            temporaryActions = null;
         }
     }
 

@@ -65,10 +65,10 @@ public class ActionQueue : MonoBehaviour
     float waitTimer;
     public void Wait(float seconds)
     {
-        waitTimer = seconds;
         AddToQueue(
             () =>
             {
+                waitTimer = seconds;
                 Debug.Log(string.Format("Waiting for {0} seconds", seconds));
                 Ticker.onUpdate += WaitTick;
             }, () => waitTimer <= 0);

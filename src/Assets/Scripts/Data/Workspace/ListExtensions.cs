@@ -38,7 +38,7 @@ public static class ListExtensions
     {
         List<T> mutableList = new List<T>(list);
         List<T> selectedItems = new List<T>();
-        for (int i = 0; i < Mathf.Min(randomCount, mutableList.Count); i++)
+        for (int i = 0; i < Mathf.Min(randomCount, list.Count); i++)
         {
             int randomIndex = Random.Range(0, mutableList.Count);
             selectedItems.Add(mutableList[randomIndex]);
