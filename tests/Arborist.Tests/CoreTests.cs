@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class CoreTests : World
+{
+    [Fact]
+    public void TweenWaitsItsDelayFollowsItsEasingAndStopsWhenCanceled()
+    {
+        float value = -1;
+        int finished = 0, canceled = 0;
+        var tween = new Tween().Set(v => value = v, 1, new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)), 0, 10);
+        tween.delay = 0.5f;
+        tween.onFinished += () => finished++;
+        tween.onCanceled += () => canceled++;
+        tween.Start();
+        EngineHost.Seconds(0.45f);
+        Assert.Equal(-1, value);
+        EngineHost.Seconds(0.3f);
+        Assert.InRange(value, 1, 1.8f);
+        tween.Cancel();
+        float frozen = value;
+        EngineHost.Seconds(1);
+        Assert.Equal((frozen, 1, 0, true), (value, canceled, finished, tween.isFinished));
+
+        tween.Set(v => value = v, 0.5f, AnimationCurve.Linear(0, 0, 1, 1), 0, 10).onFinished += () => finished++;
+        tween.Start();
+        EngineHost.Seconds(0.25f);
+        Assert.InRange(value, 4, 6);
+        EngineHost.Seconds(0.3f);
+        Assert.Equal((10f, 1, 1), (value, finished, canceled));
+    }
+
+    [Fact]
+    public void ActionQueueHoldsEachActionUntilItsConditionAndWaitsInTurn()
+    {
+        var queue = new GameObject("Queue").AddComponent<ActionQueue>();
+        var log = new List<string>();
+        bool open = false;
+        queue.AddToQueue(() => log.Add("a"), () => open, () => log.Add("a done"));
+        queue.Wait(1);
+        queue.Wait(0.5f);
+        queue.AddToQueue(() => log.Add("b"));
+        EngineHost.Frames(10);
+        Assert.Equal(new[] { "a" }, log);
+        open = true;
+        EngineHost.Seconds(1.3f);
+        Assert.Equal(new[] { "a", "a done" }, log);
+        EngineHost.Seconds(0.3f);
+        Assert.Equal(new[] { "a", "a done", "b" }, log);
+        EngineHost.Frame();
+
+        queue.AddToQueue(() => log.Add("c"), () => false);
+        queue.AddToQueue(() => log.Add("d"));
+        queue.Cancel();
+        EngineHost.Frames(3);
+        Assert.Equal("c", log.Last());
+    }
+
+    [Fact]
+    public void EventQueueRunsActionsInOrderAndHoldsThoseBehindOneWithAContinueEvent()
+    {
+        var queue = new GameObject("Events").AddComponent<EventQueue>();
+        var log = new List<int>();
+        queue.AddToQueue(() => log.Add(1));
+        queue.AddToQueue(() => log.Add(2));
+        queue.AddToQueue(() => log.Add(3), () => { });
+        queue.AddToQueue(() => log.Add(4));
+        Assert.Equal(new[] { 1, 2, 3 }, log);
+        Assert.Equal(1, queue.Count);
+    }
+
+    [Fact]
+    public void ClampedEventRunsLateObserversAtOnceUntilItsUnclampEventFires()
+    {
+        var events = new GameObject("Events");
+        var init = events.AddComponent<Event>();
+        var unclamp = events.AddComponent<Event>();
+        init.clamp = true;
+        init.unclampEvent = unclamp;
+        int temporary = 0, persistent = 0, nested = 0;
+        init.AddTemporaryObserver(() => { temporary++; init.AddTemporaryObserver(() => nested++); });
+        init.AddPersistentObserver(() => persistent++);
+        init.Raise();
+        Assert.Equal((1, 1, 1), (temporary, persistent, nested));
+        init.Raise();
+        Assert.Equal((1, 2, 1), (temporary, persistent, nested));
+        init.AddTemporaryObserver(() => temporary++);
+        init.AddPersistentObserver(() => persistent++);
+        Assert.Equal((2, 3), (temporary, persistent));
+
+        unclamp.Raise();
+        init.AddTemporaryObserver(() => temporary++);
+        Assert.Equal((false, 2), (init.clamped, temporary));
+        init.Raise();
+        Assert.Equal((3, 3), (temporary, persistent));
+
+        var plain = events.AddComponent<Event>();
+        plain.AddTemporaryObserver(() => plain.AddTemporaryObserver(() => nested++));
+        plain.Raise();
+        Assert.Equal(1, nested);
+        plain.Raise();
+        Assert.Equal(2, nested);
+
+        var typed = events.AddComponent<StrEvent>();
+        var seen = new List<string>();
+        typed.AddTemporaryObserver(s => seen.Add("once " + s));
+        typed.AddPersistentObserver(s => seen.Add(s));
+        typed.Raise("a");
+        typed.Raise("b");
+        Assert.Equal(new[] { "a", "once a", "b" }, seen);
+    }
+
+    [Fact]
+    public void BlackboardKeepsItsOwnValuesOverImportsRescopesDVarsAndRoundTripsThroughJson()
+    {
+        var template = new GameObject("Template").AddComponent<Blackboard>();
+        template.strings.Add(new BBVarString { key = "mood", value = "calm" });
+        template.ints.Add(new BBVarInt { key = "coins", value = 3 });
+        template.bools.Add(new BBVarBool { key = "seen", value = true });
+        var home = new GameObject("Home").AddComponent<Blackboard>();
+        var board = new GameObject("Ash").AddComponent<Blackboard>();
+        board.strings.Add(new BBVarString { key = "mood", value = "grim" });
+        board.floats.Add(new BBVarFloat { key = "speed", value = 1 });
+        board.dvars.Add(new BBVarBB { key = "home", value = home });
+        board.imports.Add(template);
+        var vars = board.runtimeInstance;
+        Assert.Equal(("grim", 3, true, 1f), (vars.GetString("mood"), vars.GetInt("coins"), vars.GetBool("seen"), vars.GetFloat("speed")));
+
+        var changed = new List<string>();
+        vars.onAnyVarChanged += (key, value) => changed.Add(key + "=" + value);
+        vars.SetInt("coins", 3);
+        vars.SetFloat("speed", 2.5f);
+        vars.SetBool("seen", false);
+        vars.SetString("name", "ash", false);
+        Assert.Equal(new[] { "speed=2.5", "seen=False" }, changed);
+
+        vars.RescopeDVar(new List<string> { "home", "door" }, out var last, out var name);
+        Assert.Equal((home, "door"), (last, name));
+        vars.RescopeDVar(new List<string> { "nowhere", "door" }, out last, out name);
+        Assert.Equal((null, ""), (last, name));
+
+        var copy = new GameObject("Copy").AddComponent<Blackboard>();
+        copy.Load(vars.SaveToJson());
+        Assert.Equal(("Ash", "ash", "grim", 3, 2.5f, false), (copy.name, copy.GetString("name"), copy.GetString("mood"), copy.GetInt("coins"), copy.GetFloat("speed"), copy.GetBool("seen")));
+    }
+
+    [Fact]
+    public void HelpersDropDestroyedItemsMatchDataByNameAndSortComponentsByType()
+    {
+        var kept = new GameObject("kept");
+        var gone = new GameObject("gone");
+        Object.Destroy(gone);
+        EngineHost.Frame();
+        var objects = new List<GameObject> { kept, gone };
+        Assert.Equal(new[] { kept }, objects.Validate());
+        Assert.Empty(((List<GameObject>)null).Validate());
+        objects.Swap(0, 1);
+        Assert.Equal((gone, kept), (objects[0], objects.Last()));
+        var numbers = new List<int> { 1, 2, 3, 4 };
+        Assert.Equal(numbers, numbers.Shuffle(new System.Random(3)).OrderBy(n => n));
+        Assert.Equal(numbers, numbers.RandomSelection(9).OrderBy(n => n));
+        Assert.Equal(2, numbers.RandomSelection(2).Distinct().Count());
+        Assert.Equal("kept, ", new[] { kept }.Format());
+
+        var original = ScriptableObject.CreateInstance<SharedRandom>();
+        original.name = "dice";
+        var clone = new List<SharedRandom> { original }.CreateInstances()[0];
+        var data = new List<SharedRandom> { null, original };
+        Assert.Equal(("dice(Clone)", true, 1), (clone.name, data.ContainsData(original), data.IndexOfData(original)));
+        var other = ScriptableObject.CreateInstance<SharedRandom>();
+        other.name = "coin";
+        Assert.Equal((false, -1), (data.ContainsData(other), data.IndexOfData(other)));
+
+        var parent = new GameObject("Parent");
+        parent.AddComponent<Blackboard>();
+        var child = new GameObject("Child");
+        child.transform.SetParent(parent.transform);
+        child.AddComponent<ActionQueue>();
+        parent.AddComponent<ActionQueue>();
+        Assert.Equal(new[] { "ActionQueue", "Blackboard" }, parent.transform.GetComponentsSorted<MonoBehaviour>().Select(c => c.GetType().Name));
+        Assert.Equal(3, parent.transform.GetComponentsInChildrenSorted<MonoBehaviour>().Length);
+        Assert.True(new[] { typeof(int), typeof(Event) }.ContainsType(typeof(Event)));
+        Assert.False(new[] { typeof(int) }.ContainsType(typeof(string)));
+    }
+}
