@@ -123,8 +123,6 @@ public class Character : MonoBehaviour, ISaveable
 
         Vector3 oldPos = transform.position;
 
-        if (location) location.RemoveOccupant(this);
-
         var moveTo = newLocation.transform.position;
         if (moveTo != transform.position)
         {
@@ -217,7 +215,7 @@ public class Character : MonoBehaviour, ISaveable
         while (!list.TryGetValue(id, out followingChar))
             yield return null;
 
-        followingCharacter = followingChar;
+        Follow(followingChar);
         StartCoroutine(WaitAndJoinFollowingCharacter());
     }
 
