@@ -187,4 +187,113 @@ public class CoreTests : World
         Assert.True(new[] { typeof(int), typeof(Event) }.ContainsType(typeof(Event)));
         Assert.False(new[] { typeof(int) }.ContainsType(typeof(string)));
     }
+
+    Scene scene;
+    Location clearing, well;
+
+    Character[] Build(params string[] atWell)
+    {
+        scene = new Scene("ash");
+        clearing = scene.AddLocation("Clearing", Vector3.zero, Vector3.forward, "clearing");
+        well = scene.AddLocation("Well", new Vector3(0, 0, 10), -Vector3.forward, "well");
+        scene.Link(clearing, well);
+        return new[] { "ash", "bo", "cat" }.Select(id => scene.AddCharacter(id, atWell.Contains(id) ? well.transform.position : Vector3.zero)).ToArray();
+    }
+
+    static void Listen<T>(Location location, List<string> log, string label) where T : MonoBehaviour
+    {
+        var listener = location.gameObject.AddComponent<T>();
+        ((CharacterEvent)typeof(T).GetFields()[0].GetValue(listener)).AddListener(c => log.Add(label + c.identifier));
+    }
+
+    [Fact]
+    public void CharactersMoveBetweenOccupantsRaiseArrivalsFollowAndRevealLinkedDialogues()
+    {
+        var (ash, bo, cat) = Build("bo", "cat") switch { var c => (c[0], c[1], c[2]) };
+        var log = new List<string>();
+        Listen<UEventOnCharArrivedAtLoc>(clearing, log, "at clearing: ");
+        Listen<UEventOnPlayerDepartedLoc>(clearing, log, "player left clearing: ");
+        Listen<UEventOnPlayerArrivedAtLoc>(well, log, "player at well: ");
+        well.onCharacterArrived += c => log.Add("at well: " + c.identifier);
+        scene.Start();
+        EngineHost.Seconds(4);
+        Assert.Equal(new[] { ash }, clearing.occupants);
+        Assert.Equal(new[] { bo, cat }, well.occupants);
+        Assert.True(well.dialogue.display.enabled);
+        Assert.Equal("An old stone well stands past the birches.", well.dialogue.display.label.text);
+
+        cat.Follow(bo);
+        bo.MoveTo(clearing);
+        Assert.Equal(new[] { ash, bo, cat }, clearing.occupants);
+        Assert.Equal(clearing.transform.position, cat.transform.position);
+        scene.Tap(well.dialogue.display.transform.position);
+        EngineHost.Seconds(2);
+        Assert.Equal(well.dialogue.display, scene.rig.focusedDisplay);
+        ash.TeleportTo(well);
+        EngineHost.Seconds(2);
+        Assert.Equal(new[] { "at clearing: ash", "at well: bo", "at well: cat", "at clearing: bo", "at clearing: cat", "player left clearing: ash", "at well: ash", "player at well: ash" }, log);
+        Assert.False(scene.rig.focusedDisplay);
+        Assert.Equal(well.transform.position, scene.camera.transform.position);
+        Assert.Equal((well, well), (ash.location, Location.list[ash.transform.position]));
+        Assert.Equal(new[] { ash }, well.occupants);
+        Assert.Equal(new[] { bo, cat }, clearing.occupants);
+        Assert.True(clearing.dialogue.display.enabled);
+        Assert.Equal("A clearing ringed with birches.", clearing.dialogue.display.label.text);
+    }
+
+    [Fact]
+    public void SwitchingCharacterMovesTheViewAndPlayerPathsAndMatchesOnTheSwitchedEvent()
+    {
+        var (ash, bo) = Build("bo") switch { var c => (c[0], c[1]) };
+        var watcher = new GameObject("Watcher");
+        watcher.SetActive(false);
+        var switched = watcher.AddComponent<UEventOnPlayerCharSwitched>();
+        switched.onPlayerCharSwitched = watcher.AddComponent<Event>();
+        switched.matches = new List<string> { "bo" };
+        var log = new List<string>();
+        switched.onValueMatched.AddListener(() => log.Add("bo"));
+        switched.onValueNotMatched.AddListener(() => log.Add("other"));
+        scene.Start();
+        watcher.SetActive(true);
+        EngineHost.Seconds(4);
+        switched.onPlayerCharSwitched.Raise();
+
+        Player.current.SwitchCharacter("bo");
+        switched.onPlayerCharSwitched.Raise();
+        EngineHost.Seconds(2);
+        Assert.Equal(new[] { "other", "bo" }, log);
+        Assert.Equal(bo, Player.current.character);
+        Assert.True(clearing.dialogue.display.enabled);
+        Assert.False(well.dialogue.display.enabled);
+        Dialogue.RescopePath("player_mood", well.dialogue.variables.runtimeInstance, out var board, out var key);
+        Assert.Equal((bo.variables, "mood"), (board, key));
+    }
+
+    [Fact]
+    public void SaveGroupWritesEachSaveableAndAFreshSceneLoadsThem()
+    {
+        var (ash, bo, cat) = Build() switch { var c => (c[0], c[1], c[2]) };
+        scene.Start();
+        EngineHost.Seconds(4);
+        bo.Follow(cat);
+        cat.MoveTo(well);
+        Player.current.SwitchCharacter(bo);
+        EngineHost.Seconds(1);
+        scene.saveGroup.SaveSync();
+
+        EngineHost.Start(saves);
+        (ash, bo, cat) = Build() switch { var c => (c[0], c[1], c[2]) };
+        scene.Start();
+        EngineHost.Seconds(4);
+        Assert.Equal((bo, cat), (Player.current.character, bo.followingCharacter));
+        Assert.Equal(well.transform.position, bo.transform.position);
+        Assert.Equal(new[] { bo, cat }, well.occupants.OrderBy(c => c.identifier));
+        Assert.Equal(new[] { ash }, clearing.occupants);
+        cat.MoveTo(clearing);
+        Assert.Equal(clearing, bo.location);
+
+        File.WriteAllText(Path.Combine(saves, "Player.log"), "");
+        SaveGroup.ClearSceneSaveData();
+        Assert.Equal(new[] { "Player.log" }, Directory.GetFiles(saves).Select(Path.GetFileName));
+    }
 }
