@@ -26,7 +26,7 @@ public class UEventOnBBStringContains : MonoBehaviour
 
     private void OnStringChanged(string a, string value)
     {
-        CheckBBString(value);
+        if (a == key) CheckBBString(value);
     }
 
     public void CheckBBString(string value)

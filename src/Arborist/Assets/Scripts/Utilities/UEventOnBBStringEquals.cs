@@ -27,7 +27,7 @@ public class UEventOnBBStringEquals : MonoBehaviour
 
     private void OnStringChanged(string a, string value)
     {
-        CheckBBString(value);
+        if (a == key) CheckBBString(value);
     }
 
     public void CheckBBString(string value)

@@ -657,7 +657,7 @@ public class SetBBVarString : MonoBehaviour{
     public string key;
 
     public void Set(string val){
-        bb.SetString(key, val, true);
+        bb.runtimeInstance.SetString(key, val, true);
     }
 }
 
