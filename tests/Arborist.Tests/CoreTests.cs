@@ -296,4 +296,46 @@ public class CoreTests : World
         SaveGroup.ClearSceneSaveData();
         Assert.Equal(new[] { "Player.log" }, Directory.GetFiles(saves).Select(Path.GetFileName));
     }
+
+    [Fact]
+    public void StartAtLocPlacesThePlayerAndBlackboardStringEventsAndSettersFollowTheBoard()
+    {
+        var ash = Build()[0];
+        var start = new GameObject("Start");
+        start.transform.position = well.transform.position;
+        start.AddComponent<StartAtLoc>().playerCharInitDependency = scene.playerCharInit;
+        scene.Start();
+        EngineHost.Seconds(4);
+        Assert.Equal(well, ash.location);
+
+        var watcher = new GameObject("Watcher");
+        watcher.SetActive(false);
+        var log = new List<string>();
+        var equals = watcher.AddComponent<UEventOnBBStringEquals>();
+        var contains = watcher.AddComponent<UEventOnBBStringContains>();
+        equals.blackboard = contains.blackboard = ash.variables;
+        equals.key = contains.key = "location";
+        equals.stringsToCompare.Add("WELL");
+        contains.stringsToCompare.Add("ell");
+        equals.eventOnMatch.AddListener(() => log.Add("is well"));
+        equals.eventOnNoMatch.AddListener(() => log.Add("not well"));
+        contains.eventOnMatch.AddListener(() => log.Add("has ell"));
+        contains.eventOnNoMatch.AddListener(() => log.Add("no ell"));
+        watcher.SetActive(true);
+        var setString = watcher.AddComponent<SetBBVarString>();
+        setString.bb = ash.variables;
+        setString.key = "mood";
+        setString.Set("calm");
+        ash.MoveTo(clearing);
+        Assert.Equal(new[] { "is well", "has ell", "not well", "no ell" }, log);
+        Assert.Equal("calm", ash.variables.GetString("mood"));
+
+        var door = new GameObject("Door").AddComponent<Blackboard>();
+        var setBool = watcher.AddComponent<SetBBVarBool>();
+        setBool.bb = setString.bb = door;
+        setBool.key = "open";
+        setString.Set("oak");
+        setBool.Set(true);
+        Assert.Equal((true, "oak"), (door.GetBool("open"), door.GetString("mood")));
+    }
 }
