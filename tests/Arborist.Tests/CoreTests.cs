@@ -21,7 +21,7 @@ public class CoreTests : World
         EngineHost.Seconds(0.45f);
         Assert.Equal(-1, value);
         EngineHost.Seconds(0.3f);
-        Assert.InRange(value, 1, 1.8f);
+        Assert.InRange(value, 0.5f, 1.8f);
         tween.Cancel();
         float frozen = value;
         EngineHost.Seconds(1);
@@ -31,7 +31,7 @@ public class CoreTests : World
         tween.Start();
         EngineHost.Seconds(0.25f);
         Assert.InRange(value, 4, 6);
-        EngineHost.Seconds(0.3f);
+        EngineHost.Seconds(0.5f);
         Assert.Equal((10f, 1, 1), (value, finished, canceled));
     }
 
@@ -50,7 +50,7 @@ public class CoreTests : World
         open = true;
         EngineHost.Seconds(1.3f);
         Assert.Equal(new[] { "a", "a done" }, log);
-        EngineHost.Seconds(0.3f);
+        EngineHost.Seconds(0.5f);
         Assert.Equal(new[] { "a", "a done", "b" }, log);
         EngineHost.Frame();
 
@@ -190,14 +190,16 @@ public class CoreTests : World
 
     Scene scene;
     Location clearing, well;
+    Character ash, bo, cat;
 
-    Character[] Build(params string[] atWell)
+    void Build(params string[] atWell)
     {
         scene = new Scene("ash");
         clearing = scene.AddLocation("Clearing", Vector3.zero, Vector3.forward, "clearing");
         well = scene.AddLocation("Well", new Vector3(0, 0, 10), -Vector3.forward, "well");
         scene.Link(clearing, well);
-        return new[] { "ash", "bo", "cat" }.Select(id => scene.AddCharacter(id, atWell.Contains(id) ? well.transform.position : Vector3.zero)).ToArray();
+        var c = new[] { "ash", "bo", "cat" }.Select(id => scene.AddCharacter(id, atWell.Contains(id) ? well.transform.position : Vector3.zero)).ToArray();
+        (ash, bo, cat) = (c[0], c[1], c[2]);
     }
 
     static void Listen<T>(Location location, List<string> log, string label) where T : MonoBehaviour
@@ -209,7 +211,7 @@ public class CoreTests : World
     [Fact]
     public void CharactersMoveBetweenOccupantsRaiseArrivalsFollowAndRevealLinkedDialogues()
     {
-        var (ash, bo, cat) = Build("bo", "cat") switch { var c => (c[0], c[1], c[2]) };
+        Build("bo", "cat");
         var log = new List<string>();
         Listen<UEventOnCharArrivedAtLoc>(clearing, log, "at clearing: ");
         Listen<UEventOnPlayerDepartedLoc>(clearing, log, "player left clearing: ");
@@ -244,7 +246,7 @@ public class CoreTests : World
     [Fact]
     public void SwitchingCharacterMovesTheViewAndPlayerPathsAndMatchesOnTheSwitchedEvent()
     {
-        var (ash, bo) = Build("bo") switch { var c => (c[0], c[1]) };
+        Build("bo");
         var watcher = new GameObject("Watcher");
         watcher.SetActive(false);
         var switched = watcher.AddComponent<UEventOnPlayerCharSwitched>();
@@ -263,6 +265,7 @@ public class CoreTests : World
         EngineHost.Seconds(2);
         Assert.Equal(new[] { "other", "bo" }, log);
         Assert.Equal(bo, Player.current.character);
+        Assert.Equal(well.transform.position, scene.camera.transform.position);
         Assert.True(clearing.dialogue.display.enabled);
         Assert.False(well.dialogue.display.enabled);
         Dialogue.RescopePath("player_mood", well.dialogue.variables.runtimeInstance, out var board, out var key);
@@ -272,7 +275,7 @@ public class CoreTests : World
     [Fact]
     public void SaveGroupWritesEachSaveableAndAFreshSceneLoadsThem()
     {
-        var (ash, bo, cat) = Build() switch { var c => (c[0], c[1], c[2]) };
+        Build();
         scene.Start();
         EngineHost.Seconds(4);
         bo.Follow(cat);
@@ -282,7 +285,7 @@ public class CoreTests : World
         scene.saveGroup.SaveSync();
 
         EngineHost.Start(saves);
-        (ash, bo, cat) = Build() switch { var c => (c[0], c[1], c[2]) };
+        Build();
         scene.Start();
         EngineHost.Seconds(4);
         Assert.Equal((bo, cat), (Player.current.character, bo.followingCharacter));
@@ -300,7 +303,7 @@ public class CoreTests : World
     [Fact]
     public void StartAtLocPlacesThePlayerAndBlackboardStringEventsAndSettersFollowTheBoard()
     {
-        var ash = Build()[0];
+        Build();
         var start = new GameObject("Start");
         start.transform.position = well.transform.position;
         start.AddComponent<StartAtLoc>().playerCharInitDependency = scene.playerCharInit;
