@@ -32,6 +32,7 @@ public class CreditsScroll : MonoBehaviour
 
     public void ToMainMenu()
     {
+        enabled = false;
         var mainMenuProxy = SaveGroupProxy.all.Find(proxy => proxy.identifier == "Main Menu");
         var proxyToBeUnloaded = SaveGroupProxy.all.Find(proxy => proxy.identifier == "Credits");
         
