@@ -502,9 +502,9 @@ public class Dialogue : MonoBehaviour, ISaveable
 		}
 		
 		engaged = false;
+		ClearInjections();
 		if (CameraRig.current.focusedDisplay && CameraRig.current.focusedDisplay.dialogue == this)
 			CameraRig.current.Unfocus();
-		ClearInjections();
 		onFinished.Invoke();
 		((ISaveable)this).SaveToDisk();
 	}
