@@ -169,8 +169,8 @@ public class Scene
         character.playerCharInitDependency = playerCharInit;
         character.cameraRigInitDependency = cameraRigInit;
         characters.Add(character);
-        saveGroup.saveables.Add(character);
         saveGroup.saveables.Add(character.variables);
+        saveGroup.saveables.Add(character);
         return character;
     }
 

@@ -281,6 +281,8 @@ public class CoreTests : World
         bo.Follow(cat);
         cat.MoveTo(well);
         Player.current.SwitchCharacter(bo);
+        ash.variables.runtimeInstance.SetString("mood", "brave");
+        bo.variables.runtimeInstance.SetInt("coins", 5);
         EngineHost.Seconds(1);
         scene.saveGroup.SaveSync();
 
@@ -292,6 +294,7 @@ public class CoreTests : World
         Assert.Equal(well.transform.position, bo.transform.position);
         Assert.Equal(new[] { bo, cat }, well.occupants.OrderBy(c => c.identifier));
         Assert.Equal(new[] { ash }, clearing.occupants);
+        Assert.Equal(("brave", 5), (ash.variables.runtimeInstance.GetString("mood"), bo.variables.runtimeInstance.GetInt("coins")));
         cat.MoveTo(clearing);
         Assert.Equal(clearing, bo.location);
 
