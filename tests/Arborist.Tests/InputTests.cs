@@ -230,6 +230,7 @@ public class InputTests : World
         camObject.AddComponent<MainCamera>();
         var origin = new GameObject("Crosshairs");
         origin.SetActive(false);
+        origin.transform.position = new Vector3(0.87f, -2.6f, 0);
         origin.AddComponent<SphereCollider>().radius = 0.2f;
         origin.AddComponent<Rigidbody>();
         var crosshairs = origin.AddComponent<Crosshairs>();
@@ -238,6 +239,8 @@ public class InputTests : World
         crosshairs.moveSpeed = 10;
         ((ISaveable)crosshairs).path = Path.Combine(saves, "crosshairs");
         origin.SetActive(true);
+        EngineHost.Seconds(1);
+        Assert.Equal(new Vector3(0.87f, -2.6f, -0.1f), origin.transform.position);
 
         var target = new GameObject("Target");
         target.SetActive(false);

@@ -25,6 +25,7 @@ public class Crosshairs : MonoBehaviour, ISaveable
         startPos = origin.position;
         startPos.z += zOffset;
         origin.position = startPos;
+        destination = startPos;
     }
 
     void UpdatePointer()
