@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -144,9 +145,26 @@ public class CoreTests : World
         vars.RescopeDVar(new List<string> { "nowhere", "door" }, out last, out name);
         Assert.Equal((null, ""), (last, name));
 
+        string json = vars.SaveToJson();
+        template.floats.Add(new BBVarFloat { key = "depth", value = 4 });
         var copy = new GameObject("Copy").AddComponent<Blackboard>();
-        copy.Load(vars.SaveToJson());
-        Assert.Equal(("Ash", "ash", "grim", 3, 2.5f, false), (copy.name, copy.GetString("name"), copy.GetString("mood"), copy.GetInt("coins"), copy.GetFloat("speed"), copy.GetBool("seen")));
+        copy.imports.Add(template);
+        copy.Load(json);
+        Assert.Equal(("Ash", "ash", "grim", 3, 2.5f, false, 4f), (copy.name, copy.GetString("name"), copy.GetString("mood"), copy.GetInt("coins"), copy.GetFloat("speed"), copy.GetBool("seen"), copy.GetFloat("depth")));
+
+        // initialized before its save group loads it, sharing an asset key with its template
+        Addressables.Register("bucket", EngineHost.NewPrefab("Bucket"));
+        template.assets.Add(new BBVarAsset { key = "bucket", value = new AssetReference("bucket") });
+        var saved = new GameObject("Saved").AddComponent<Blackboard>();
+        saved.assets.Add(new BBVarAsset { key = "bucket", value = new AssetReference("bucket") });
+        saved.imports.Add(template);
+        ISaveable saveable = saved;
+        saveable.path = Path.Combine(saves, "saved");
+        File.WriteAllText(saveable.path, json);
+        Assert.True(saved.runtimeInstance.GetAsset("bucket").IsValid());
+        saveable.LoadFromDisk();
+        EngineHost.Frame();
+        Assert.Equal(("grim", 4f, "Bucket"), (saved.GetString("mood"), saved.GetFloat("depth"), saved.GetAsset("bucket").Result.name));
     }
 
     [Fact]

@@ -47,13 +47,13 @@ public class Blackboard : MonoBehaviour, ISaveable
     public void InitializeInstance()
     {
         if (initialized) return;
-        initialized = true;
         
         RegenerateDictionaries();
 
         LoadAssets(assets);
         
         ImportTemplates();
+        initialized = true;
     }
 
 
@@ -243,7 +243,7 @@ public class Blackboard : MonoBehaviour, ISaveable
             BBVarInt var = template.ints[i];
             if (!intDictionary.TryGetValue(var.key, out var _))
             {
-                SetInt(var.key, var.value);
+                SetInt(var.key, var.value, false);
             }
         }
         
@@ -253,7 +253,7 @@ public class Blackboard : MonoBehaviour, ISaveable
             BBVarFloat var = template.floats[i];
             if (!floatDictionary.TryGetValue(var.key, out var _))
             {
-                SetFloat(var.key, var.value);
+                SetFloat(var.key, var.value, false);
             }
         }
         
@@ -337,6 +337,11 @@ public class Blackboard : MonoBehaviour, ISaveable
     {
         foreach (BBVarAsset reference in references)
         {
+            // an asset already under this key (own, or from an earlier template) is kept and not loaded again
+            if (assetDictionary.ContainsKey(reference.key))
+            {
+                continue;
+            }
             AsyncOperationHandle<GameObject> result = Addressables.LoadAssetAsync<GameObject>(reference.value);
             assetDictionary.Add(reference.key, result);
         }
@@ -468,6 +473,7 @@ public class Blackboard : MonoBehaviour, ISaveable
             boolDictionary.Add(values.boolKeys[i], values.boolValues[i]);
         }
 
+        ImportTemplates();
         initialized = true;
     }
     
@@ -531,7 +537,7 @@ public class Blackboard : MonoBehaviour, ISaveable
 
             "\nD vars: " + bbDictionary.Keys.Select(key => key + ": " + bbDictionary[key].name ).FormatAsString() + 
 
-            "\nAssets: " + assetDictionary.Keys.Select(key => key + ": " + assetDictionary[key].Result.name ).FormatAsString() + 
+            "\nAssets: " + assetDictionary.Keys.Select(key => key + ": " + assetDictionary[key].Result?.name ).FormatAsString() + 
 
             "\n"
         );
