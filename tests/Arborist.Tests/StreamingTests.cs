@@ -109,6 +109,12 @@ public class StreamingTests : World
         Until(() => Saved("Cave_proxy").Contains("false"));
         Assert.False(group);
         Assert.Contains("grim", Saved("Cave-group_0"));
+
+        proxy.StreamIn();
+        Until(() => Saved("Cave_proxy").Contains("true"));
+        Assert.Contains("true", Saved("Cave_proxy"));
+        proxy.StreamOutSync();
+        Assert.Contains("false", Saved("Cave_proxy"));
     }
 
     [Fact]

@@ -102,9 +102,11 @@ public class SaveGroupProxy : MonoBehaviour
         handle.Completed += FinishedStreamingIn;
     }
 
-    public void StreamOut()
+    public async void StreamOut()
     {
-        if (StreamOutAsync().Exception is AggregateException exceptions)
+        Task streamOut = StreamOutAsync();
+        await Task.WhenAny(streamOut);
+        if (streamOut.Exception is AggregateException exceptions)
         {
             Debug.LogError($"Async save task on save group {name} threw exceptions: {exceptions.Message}");
         }
@@ -139,21 +141,23 @@ public class SaveGroupProxy : MonoBehaviour
         }
         
         Addressables.ReleaseInstance(handle);
-        Save();
+        SaveSync();
     }
 
     void FinishedStreamingIn(AsyncOperationHandle<GameObject> handle)
     {
-        if (!handle.IsValid())
+        if (!handle.IsValid() || handle.Result == null)
         {
             Debug.LogError("Could not load asset bundle with exception: " + handle.OperationException.Message);
+            loading = false;
+            return;
         }
 
         target = handle.Result.GetComponent<SaveGroup>();
         
         GameObject gameObject = handle.Result;
         string nameText = handle.Result.name;
-        gameObject.name = nameText.Substring(0, nameText.Length - 7);
+        gameObject.name = nameText.Replace("(Clone)", "");
         loading = false;
 
         Save();
