@@ -23,7 +23,7 @@ public interface ISaveable
     {
         File.Delete(path);
         Task saveTask = File.WriteAllTextAsync(path, json, Encoding.ASCII);
-        await saveTask;
+        await Task.WhenAny(saveTask);
         if (saveTask.Exception is AggregateException exceptions)
         {
             Debug.LogError($"Async save task on save group {path} threw exception: {exceptions.Message}");
