@@ -71,6 +71,8 @@ public class Tween
     public void Cancel()
     {
         Stop();
+        Ticker.onUpdate -= Delay;
+        Ticker.onUpdate -= RepeatDelay;
 
         onCanceled?.Invoke();
 
@@ -131,7 +133,7 @@ public class Tween
             {
                 repeat--;
                 repeatDelayTimer = repeatDelay;
-                Start();
+                Start(false);
             }
             else
             {

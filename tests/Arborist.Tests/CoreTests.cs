@@ -34,6 +34,26 @@ public class CoreTests : World
         Assert.InRange(value, 4, 6);
         EngineHost.Seconds(0.5f);
         Assert.Equal((10f, 1, 1), (value, finished, canceled));
+
+        // set anew while waiting out its delay: the old delay neither starts it nor doubles its pace
+        tween.Set(v => value = v, 0.5f, AnimationCurve.Linear(0, 0, 1, 1), 0, 10).delay = 0.5f;
+        tween.Start();
+        EngineHost.Seconds(0.25f);
+        tween.Set(v => value = v, 0.5f, AnimationCurve.Linear(0, 0, 1, 1), 20, 30);
+        EngineHost.Seconds(1);
+        Assert.Equal(10f, value);
+        tween.delay = 0.5f;
+        tween.Start();
+        EngineHost.Seconds(0.75f);
+        Assert.InRange(value, 24, 26);
+
+        // a repeat waits its repeat delay only, not the start delay again
+        tween.Set(v => value = v, 0.5f, AnimationCurve.Linear(0, 0, 1, 1), 0, 10).onFinished += () => finished++;
+        tween.delay = 0.5f;
+        tween.repeat = 1;
+        tween.Start();
+        EngineHost.Seconds(1.7f);
+        Assert.Equal(2, finished);
     }
 
     [Fact]
@@ -69,10 +89,13 @@ public class CoreTests : World
         var log = new List<int>();
         queue.AddToQueue(() => log.Add(1));
         queue.AddToQueue(() => log.Add(2));
-        queue.AddToQueue(() => log.Add(3), () => { });
+        var third = queue.AddToQueue(() => log.Add(3), () => log.Add(30));
         queue.AddToQueue(() => log.Add(4));
         Assert.Equal(new[] { 1, 2, 3 }, log);
         Assert.Equal(1, queue.Count);
+        third.continueEvent();
+        Assert.Equal(new[] { 1, 2, 3, 30, 4 }, log);
+        Assert.Equal(0, queue.Count);
     }
 
     [Fact]
@@ -174,9 +197,10 @@ public class CoreTests : World
         var gone = new GameObject("gone");
         Object.Destroy(gone);
         EngineHost.Frame();
-        var objects = new List<GameObject> { kept, gone };
+        var objects = new List<GameObject> { kept, gone, null };
         Assert.Equal(new[] { kept }, objects.Validate());
         Assert.Empty(((List<GameObject>)null).Validate());
+        objects.RemoveAt(2);
         objects.Swap(0, 1);
         Assert.Equal((gone, kept), (objects[0], objects.Last()));
         var numbers = new List<int> { 1, 2, 3, 4 };

@@ -9,7 +9,7 @@ public class EventQueue : MonoBehaviour
     private EventWithCallback currentTask;
     private Queue<EventWithCallback> queue = new Queue<EventWithCallback>();
 
-    public void AddToQueue(System.Action performAction, System.Action continueEvent = null)
+    public EventWithCallback AddToQueue(System.Action performAction, System.Action continueEvent = null)
     {
         EventWithCallback eventWithCallback = new EventWithCallback()
         {
@@ -25,6 +25,8 @@ public class EventQueue : MonoBehaviour
         {
             ContinueQueue();
         }
+
+        return eventWithCallback;
     }
     
     private void ContinueQueue()
@@ -50,7 +52,7 @@ public class EventQueue : MonoBehaviour
             if (currentTask.continueEvent != null && !currentTask.clamped)
             {
                 currentTask.continueEvent += ContinueQueue;
-                Debug.Log("Adding continue action " + currentTask.continueEvent.GetInvocationList().Select(d => d.Method.Name).FormatAsString() + " to criterion for action " + currentTask.performAction.Method.Name);
+                Debug.Log("Adding continue action " + currentTask.continueEvent.GetInvocationList().Select(d => d.Method.Name).FormatAsString() + " to criterion for action " + currentTask.performAction?.Method.Name);
                 currentTask.performAction?.Invoke();
             }
             else

@@ -20,7 +20,7 @@ public static class ListExtensions
 
         for (int i = cleanedList.Count - 1; i > -1; i--)
         {
-            if (cleanedList[i].ToString() == "null")
+            if (cleanedList[i] == null || cleanedList[i].ToString() == "null")
             {
                 cleanedList.RemoveAt(i);
             }
