@@ -11,7 +11,9 @@ public class Ticker : MonoBehaviour
     {
         onUpdate = null;
         onLateUpdate = null;
-        new GameObject("Ticker").AddComponent<Ticker>();
+        var ticker = new GameObject("Ticker");
+        ticker.AddComponent<Ticker>();
+        DontDestroyOnLoad(ticker);
     }
 
     void Update()

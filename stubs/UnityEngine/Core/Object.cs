@@ -39,5 +39,7 @@ namespace UnityEngine
         // Deferred to the end of the current frame inside a frame; immediate outside one (or after t seconds).
         public static void Destroy(Object obj) => PlayerLoop.Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) => PlayerLoop.Destroy(obj, t);
+        // The stand-in has one world and loads no scenes, so every object already outlives a scene load.
+        public static void DontDestroyOnLoad(Object target) { }
     }
 }
