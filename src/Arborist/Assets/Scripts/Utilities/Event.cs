@@ -20,7 +20,6 @@ public abstract class Event<T, U, V, W, X> : MonoBehaviour
         var tempActions = temporaryActions;
         temporaryActions = null;
         tempActions?.Invoke(param1, param2, param3, param4, param5);
-        temporaryActions = null;
     }
 
     public void AddPersistentObserver(Action<T,U,V,W,X> a) => persistentActions += a;
@@ -41,7 +40,6 @@ public abstract class Event<T,U,V,W> : MonoBehaviour
         var tempActions = temporaryActions;
         temporaryActions = null;
         tempActions?.Invoke(param1, param2, param3, param4);
-        temporaryActions = null;
     }
 
     public void AddPersistentObserver(Action<T,U,V,W> a) => persistentActions += a;
@@ -62,7 +60,6 @@ public abstract class Event<T,U,V> : MonoBehaviour
         var tempActions = temporaryActions;
         temporaryActions = null;
         tempActions?.Invoke(param1, param2, param3);
-        temporaryActions = null;
     }
 
     public void AddPersistentObserver(Action<T,U,V> a) => persistentActions += a;
@@ -83,7 +80,6 @@ public abstract class Event<T,U> : MonoBehaviour
         var tempActions = temporaryActions;
         temporaryActions = null;
         tempActions?.Invoke(param1, param2);
-        temporaryActions = null;
     }
 
     public void AddPersistentObserver(Action<T,U> a) => persistentActions += a;
@@ -104,7 +100,6 @@ public abstract class Event<T> : MonoBehaviour
         var tempActions = temporaryActions;
         temporaryActions = null;
         tempActions?.Invoke(param1);
-        temporaryActions = null;
     }
 
     public void AddPersistentObserver(Action<T> a) => persistentActions += a;

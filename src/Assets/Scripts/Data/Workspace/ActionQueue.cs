@@ -8,7 +8,7 @@ public class ActionQueue : MonoBehaviour
     private Queue<ActionWithCallback> queue = new Queue<ActionWithCallback>();
 
     private bool paused;
-    public bool running => queue.Count > 0;
+    public bool running => currentTask != null;
     
     public bool debug;
 
@@ -77,13 +77,14 @@ public class ActionQueue : MonoBehaviour
             {
                 Ticker.onUpdate -= WaitTick;
             });
-        
-        void WaitTick() => waitTimer -= Time.deltaTime;
     }
+
+    void WaitTick() => waitTimer -= Time.deltaTime;
 
     public void Cancel()
     {
         CompleteQueue();
+        Ticker.onUpdate -= WaitTick;
         queue.Clear();
     }
 }

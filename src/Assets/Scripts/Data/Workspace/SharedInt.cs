@@ -11,12 +11,12 @@ public class SharedInt : MonoBehaviour
         }
         set
         {
-            if (value != _value && onValueChanged)
+            bool changed = value != _value;
+            _value = value;
+            if (changed && onValueChanged)
             {
                 onValueChanged.Raise(value);
             }
-
-            _value = value;
         }
     }
 
