@@ -291,6 +291,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 			}
 		}
 
+		variables.runtimeInstance.onAnyVarChanged -= OnBBVarChanged;
 		variables.runtimeInstance.onAnyVarChanged += OnBBVarChanged;
 	}
 
@@ -911,10 +912,9 @@ public class Dialogue : MonoBehaviour, ISaveable
 					}
 				}
 				
-				Debug.Log("Focusing on " + foundDialogue.name);
-				
 				if (foundDialogue)
 				{
+					Debug.Log("Focusing on " + foundDialogue.name);
 					actionQueue.AddToQueue(() =>
 					{
 						Finish();
@@ -1032,8 +1032,10 @@ public class Dialogue : MonoBehaviour, ISaveable
 						{
 							Debug.Log("Could not find dialogue component on target " + targetButton.name);
 						}
-
-						actionQueue.AddToQueue(() => RunDialogue(targetDialogue));
+						else
+						{
+							actionQueue.AddToQueue(() => RunDialogue(targetDialogue));
+						}
 					}
 					else
 					{

@@ -52,7 +52,14 @@ public class DialogueTests : World
         bool finished = false;
         dialogue.onFinished.AddListener(() => finished = true);
         Assert.Equal("A heron stands in the reeds.", display.label.text);
-        Tap();
+        // the resize eases the icons from where they are, not from the display's height in the world
+        float from = display.iconContainer.localPosition.y, highest = from;
+        display.OnPointerTap(null);
+        for (int i = 0; i < 180; i++, EngineHost.Frame())
+        {
+            highest = Mathf.Max(highest, display.iconContainer.localPosition.y);
+        }
+        Assert.InRange(highest, from, Mathf.Max(from, display.iconContainer.localPosition.y) + 0.01f);
         Assert.Equal(display, scene.rig.focusedDisplay);
         Assert.Equal("It tilts its head.", display.label.text);
         Tap();
@@ -208,12 +215,13 @@ public class DialogueTests : World
     {
         var log = new StringWriter();
         var stdout = Console.Out;
-        Play("bad");
+        Play("bad", () => dialogue.targets = dialogue.targets.Append(new GameObjectByName { name = "stump", gameObject = new GameObject("Stump") }).ToArray());
         Console.SetOut(log);
         Tap();
         Tap();
         Console.SetOut(stdout);
         Assert.Equal("Still here.", display.label.text);
+        Assert.DoesNotContain("Exception", log.ToString());
         foreach (var warning in new[] { "nobody to follow", "show based on parameter nowhere", "find target dialogue based on parameter nowhere", "target at path nowhere" })
         {
             Assert.Matches("Warning: .*" + warning, log.ToString());

@@ -293,7 +293,7 @@ public class DialogueDisplay : MonoBehaviour, IPointerTap, IInputReceiver, IDrag
 				dirArrow.transform.localScale = new Vector3(minArrowScale,minArrowScale,minArrowScale);
 				return;
 			}
-			dirArrow.transform.localScale = Vector3.one*(1.2f - Mathf.Min(delta, max)/Screen.width);
+			dirArrow.transform.localScale = Vector3.one*(1.2f - Mathf.Min(delta, max)/max);
 		}
 
 		if(onScreen){
@@ -478,7 +478,7 @@ public class DialogueDisplay : MonoBehaviour, IPointerTap, IInputReceiver, IDrag
 		var initSize = background.size;
 		targetSize = idealBackgroundSize;
 		var dist = Vector2.Distance(initSize, targetSize);
-		var initIconPos = iconContainer.transform.position.y;
+		var initIconPos = iconContainer.transform.localPosition.y;
 		sizeTween.Set(
 			(value)=>{
 				background.size = Vector2.Lerp(initSize, targetSize, value);
