@@ -76,7 +76,7 @@ public class BubbleAnimation : MonoBehaviour
         yield return new WaitForSeconds((float)random.rng.NextDouble() * (delayOutMax - delayOutMin) + delayOutMin);
         CancelTweens();
         ScaleTo(Vector3.zero, scaleOutTime, scaleOutEase);
-        LocalMoveTo(Vector3.zero, moveOutTime, moveOutEase);
+        LocalMoveTo(endPos, moveOutTime, moveOutEase);
     }
 
     Tween scaleTween;
