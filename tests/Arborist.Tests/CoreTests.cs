@@ -185,8 +185,8 @@ public class CoreTests : World
         saveable.path = Path.Combine(saves, "saved");
         File.WriteAllText(saveable.path, json);
         Assert.True(saved.runtimeInstance.GetAsset("bucket").IsValid());
-        saveable.LoadFromDisk();
         EngineHost.Frame();
+        saveable.LoadFromDisk();
         Assert.Equal(("grim", 4f, "Bucket"), (saved.GetString("mood"), saved.GetFloat("depth"), saved.GetAsset("bucket").Result.name));
     }
 
