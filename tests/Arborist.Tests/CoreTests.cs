@@ -254,6 +254,10 @@ public class CoreTests : World
     public void CharactersMoveBetweenOccupantsRaiseArrivalsFollowAndRevealLinkedDialogues()
     {
         Build("bo", "cat");
+        var hill = scene.AddLocation("Hill", new Vector3(10, 3, 0), Vector3.forward, "clearing");
+        var said = new GameObject("Said");
+        said.transform.SetParent(bo.transform);
+        said.AddComponent<Dialogue>().onPlayerCharacterInitialized = said.AddComponent<Event>();
         var log = new List<string>();
         Listen<UEventOnCharArrivedAtLoc>(clearing, log, "at clearing: ");
         Listen<UEventOnPlayerDepartedLoc>(clearing, log, "player left clearing: ");
@@ -283,6 +287,10 @@ public class CoreTests : World
         Assert.Equal(new[] { bo, cat }, clearing.occupants);
         Assert.True(clearing.dialogue.display.enabled);
         Assert.Equal("A clearing ringed with birches.", clearing.dialogue.display.label.text);
+
+        // a character's dialogues stand at its height above a raised location
+        bo.MoveTo(hill);
+        Assert.Equal(3 + bo.height * 5, said.transform.position.y, 3);
     }
 
     [Fact]

@@ -16,6 +16,14 @@ public class InputTests : World
         public void OnFinishedScrolling() => finished++;
     }
 
+    class Dragger : MonoBehaviour, IDrag
+    {
+        public Vector2 startDelta;
+        public void OnDragStart(DragData data) => startDelta = data.viewportDelta;
+        public void OnDrag(DragData data) { }
+        public void OnDragEnd(PointerData data) { }
+    }
+
     static Scene Play()
     {
         var scene = new Scene("ash");
@@ -95,6 +103,18 @@ public class InputTests : World
         scene.raycaster.mask = ~(1 << 3);
         scene.Tap(button.transform.position);
         Assert.Equal(21, taps);
+
+        // a press moved in its first frame drags from where it was pressed, not from where the last drag ended
+        var dragger = button.AddComponent<Dragger>();
+        scene.raycaster.mask = ~0;
+        Drag(at + new Vector2(0, 40), new Vector2(0, 10), 2);
+        Pointer.current.Release();
+        Pointer.current.Move(at - new Vector2(0, 40));
+        EngineHost.Frame();
+        Pointer.current.Press();
+        Pointer.current.Move(at - new Vector2(0, 39));
+        EngineHost.Frame();
+        Assert.InRange(dragger.startDelta.y, -0.002f, 0.002f);
     }
 
     [Fact]

@@ -186,6 +186,8 @@ public class InputRaycaster : MonoBehaviour
 
         lastWorldPos = default;
 
+        lastViewportPos = default;
+
         onPointerUp?.Invoke();
     }
     void PointerTapped(InputAction.CallbackContext context)

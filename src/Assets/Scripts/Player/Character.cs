@@ -152,7 +152,7 @@ public class Character : MonoBehaviour, ISaveable
                     if (Vector3.Dot(offset, vecFromCharToDestLoc) < 0)
                         vecFromCharToDestLoc = -vecFromCharToDestLoc;
 
-                    vecFromCharToDestLoc.y = newLocation.transform.position.y + height;
+                    vecFromCharToDestLoc.y = height;
 
                     dia.transform.position = newLocation.transform.position + vecFromCharToDestLoc * followDist;
                 }

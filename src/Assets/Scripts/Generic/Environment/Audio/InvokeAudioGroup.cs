@@ -12,6 +12,12 @@ public class InvokeAudioGroup : MonoBehaviour
     {
         if (handle.IsValid())
         {
+            // still loading: play once it has loaded
+            if (!handle.IsDone)
+            {
+                handle.Completed += OnFinishedLoading;
+                return;
+            }
             OnFinishedLoading(handle);
             return;
         }

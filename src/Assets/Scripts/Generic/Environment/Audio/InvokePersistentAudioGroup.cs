@@ -14,7 +14,8 @@ public class InvokePersistentAudioGroup : MonoBehaviour
     
     void Invoke()
     {
-        if (audioGroup)
+        // already there, or still loading: the load fades in once it has finished
+        if (audioGroup || handle.IsValid() && !handle.IsDone)
         {
             return;
         }
@@ -65,7 +66,7 @@ public class InvokePersistentAudioGroup : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (audioGroup)
+        if (handle.IsValid())
         {
             Addressables.Release(handle);
         }
