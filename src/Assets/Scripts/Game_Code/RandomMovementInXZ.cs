@@ -32,7 +32,11 @@ public class RandomMovementInXZ : MonoBehaviour
         targetPos = UnityEngine.Random.insideUnitCircle * UnityEngine.Random.Range(0, radius);
         targetPos = startPos + new Vector3(targetPos.x, 0, targetPos.y);
 
-        _ = WaitAndMove();
+        // a destroyed object stops moving
+        if (this)
+        {
+            _ = WaitAndMove();
+        }
     }
 
     // Update is called once per frame

@@ -42,12 +42,15 @@ public class Sensor : MonoBehaviour
     void OnTriggerExit(Collider other)
     {
         playerVisible = false;
+        TryChangeVisibility(false);
     }
 
     void OnPlayerStartedMoving()
     {
         if (!playerVisible)
             return;
+        if (visibilityCheck != null)
+            StopCoroutine(visibilityCheck);
         visibilityCheck = StartCoroutine(CheckVisibility());
     }
 
