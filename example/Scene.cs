@@ -2,6 +2,7 @@
 // wired as the inspector would, and the player's taps played through the stand-in pointer device.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -221,19 +222,15 @@ public class Scene
         return location;
     }
 
-    // Links two locations both ways, and names each in the other's dialogue targets (as `>>move: Well` reads them).
+    // Links two locations both ways; each dialogue's targets name its location and every linked one (as `>>move: Well` reads them).
     public void Link(Location a, Location b)
     {
         a.linkedLocations.Add(b);
         b.linkedLocations.Add(a);
         foreach (var location in new[] { a, b })
         {
-            var dialogue = location.GetComponent<Dialogue>();
-            dialogue.targets = new[]
-            {
-                new GameObjectByName { name = a.name, gameObject = a.gameObject },
-                new GameObjectByName { name = b.name, gameObject = b.gameObject }
-            };
+            location.GetComponent<Dialogue>().targets = location.linkedLocations.Prepend(location)
+                .Select(target => new GameObjectByName { name = target.name, gameObject = target.gameObject }).ToArray();
         }
     }
 
