@@ -59,9 +59,3 @@ namespace UnityEngine.Splines
         public float3 EvaluatePosition(float t) => transform.TransformPoint(Spline.EvaluatePosition(t));
     }
 }
-
-namespace SplineRuntime
-{
-    // The project only `using`s this namespace; this marker makes it exist.
-    internal static class NamespaceMarker { }
-}

@@ -1,4 +1,4 @@
-using SplineRuntime;
+using UnityEngine.Splines;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.InputSystem;

@@ -1,4 +1,4 @@
-using SplineRuntime;
+using UnityEngine.Splines;
 using System.Collections.Generic;
 using UnityEngine.Events;
 using System;

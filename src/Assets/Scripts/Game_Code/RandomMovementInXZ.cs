@@ -1,4 +1,4 @@
-using SplineRuntime;
+using UnityEngine.Splines;
 using UnityEngine.Events;
 using System;
 using Unity.Mathematics;
