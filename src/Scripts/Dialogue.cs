@@ -365,7 +365,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 	public void  OnContinueCompleted()
 	{
 		currentLine = story.currentText;
-		display.curWidth = 2f;
+		display.curWidth = DialogueDisplay.defaultWidth;
 		var tags = ProcessTags(ref currentLine);
 		EvaluateTags(tags);
 		currentLine = currentLine.Trim();
@@ -434,7 +434,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 
 	public void PickRandomChoice()
 	{
-		// if all the thoughts are taken up and there's a default one available (e.g. "lock on character"), it gets NextPried
+		// if all the thoughts are taken up and there's a default one available (e.g. "lock on character"), it gets picked
 		// before the player has any chance of seeing or even getting to reject it! We always want to make sure there
 		// are non-default thought candidates before we go with a default in the cases where one exists.
 		if (thoughtCandidates.Count == 0)
@@ -531,9 +531,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 				}
 				else
 				{
-					string s = tagText;
-					int startIndex = index + tagSymbol.Length;
-					tag = s.Substring(startIndex, s.Length - startIndex);
+					tag = tagText.Substring(index + tagSymbol.Length);
 				}
 				
 				tags.Add(tag);
@@ -566,7 +564,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 			if (tag.IndexOf("follow:", StringComparison.Ordinal) != -1)
 			{
 				parameter = tag.Substring("follow:".Length, tag.Length - "follow:".Length);
-				var parameters = parameter.Split(',');
+				var parameters = parameter.Split(tagDelimiter);
 				Character.list.TryGetValue(parameters[0].Trim(), out var follower);
 				Character.list.TryGetValue(parameters[1].Trim(), out var followed);
 				if (follower)
@@ -591,7 +589,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 			if (tag.IndexOf("look:", StringComparison.Ordinal) != -1)
 			{
 				parameter = tag.Substring("look:".Length, tag.Length - "look:".Length);
-				var parameters = parameter.Split(',');
+				var parameters = parameter.Split(tagDelimiter);
 				var targetButton = targets.FirstOrDefault(goByName => (String.Equals(goByName.name, parameters[0].Trim(), StringComparison.CurrentCultureIgnoreCase)));
 				if (targetButton != null)
 				{
@@ -610,7 +608,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 			if (tag.IndexOf("lookAt:", StringComparison.Ordinal) != -1)
 			{
 				parameter = tag.Substring("lookAt:".Length, tag.Length - "lookAt:".Length);
-				var parameters = parameter.Split(',');
+				var parameters = parameter.Split(tagDelimiter);
 				var targetButton = targets.FirstOrDefault(goByName => (String.Equals(goByName.name, parameters[0].Trim(), StringComparison.CurrentCultureIgnoreCase)));
 				if (targetButton != null)
 				{
@@ -630,7 +628,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 			if (tag.IndexOf("teleport:", StringComparison.Ordinal) != -1)
 			{
 				parameter = tag.Substring("teleport:".Length, tag.Length - "teleport:".Length);
-				var parameters = parameter.Split(',');
+				var parameters = parameter.Split(tagDelimiter);
 				var validChar = Player.current.character;
 				var charParam = parameters[0].Trim();
 				if (String.Equals(charParam, "player"))
@@ -675,7 +673,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 			if (tag.IndexOf("move:", StringComparison.Ordinal) != -1)
 			{
 				parameter = tag.Substring("move:".Length, tag.Length - "move:".Length);
-				var parameters = parameter.Split(',');
+				var parameters = parameter.Split(tagDelimiter);
 				var validChar = Player.current.character;
 				int locationIndex = 1;
 				var charParam = "";
@@ -751,7 +749,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 			if (tag.IndexOf("audio:", StringComparison.Ordinal) != -1)
 			{
 				parameter = tag.Substring("audio:".Length, tag.Length - "audio:".Length);
-				var parameters = parameter.Split(',');
+				var parameters = parameter.Split(tagDelimiter);
 				var assetParam = parameters[0].Trim();
 
 				var playLoc = transform;
@@ -845,7 +843,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 			if (tag.IndexOf("audioParam:", StringComparison.Ordinal) != -1)
 			{
 				parameter = tag.Substring("audioParam:".Length, tag.Length - "audioParam:".Length);
-				var parameters = parameter.Split(',');
+				var parameters = parameter.Split(tagDelimiter);
 				var paramName = parameters[0].Trim();
 				var targetValue = float.Parse(parameters[1].Trim());
 				var transitionDuration = 1.0f;
@@ -859,8 +857,8 @@ public class Dialogue : MonoBehaviour, ISaveable
 			
 			if (tag.IndexOf("background:", StringComparison.Ordinal) != -1)
 			{
-				parameter = tag.Substring("audioParam:".Length, tag.Length - "audioParam:".Length);
-				var parameters = parameter.Split(',');
+				parameter = tag.Substring("background:".Length, tag.Length - "background:".Length);
+				var parameters = parameter.Split(tagDelimiter);
 				var colorID = parameters[0].Trim();
 				var duration = 1.0f;
 				if (parameters.Length > 1)
@@ -960,7 +958,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 				
 				if (validBB)
 				{
-					actionQueue.AddToQueue(() => validBB.SetBool("invisible", false, true));
+					actionQueue.AddToQueue(() => validBB.SetBool(DialogueDisplay.invisibleKey, false, true));
 				}
 				else
 				{
@@ -992,7 +990,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 				
 				if (validBB)
 				{
-					actionQueue.AddToQueue(() => validBB.SetBool("invisible", true, true));
+					actionQueue.AddToQueue(() => validBB.SetBool(DialogueDisplay.invisibleKey, true, true));
 				}
 			}else if (tag.IndexOf("switchChar:", StringComparison.Ordinal) != -1)
 			{
@@ -1006,7 +1004,7 @@ public class Dialogue : MonoBehaviour, ISaveable
 			}else if (tag.IndexOf("aside:", StringComparison.Ordinal) != -1)
 			{
 				parameter = tag.Substring("aside:".Length, tag.Length - "aside:".Length);
-				var parameters = parameter.Split(',');
+				var parameters = parameter.Split(tagDelimiter);
 				var bbPath = parameters[0].Trim();
 				Dialogue targetDialogue;
 				
@@ -1074,15 +1072,15 @@ public class Dialogue : MonoBehaviour, ISaveable
 			else if (tag.IndexOf("resetDesc:", StringComparison.Ordinal) != -1)
 			{
 				parameter = tag.Substring("resetDesc:".Length, tag.Length - "resetDesc:".Length).Trim();
-				Dialogue off = null;
+				Dialogue targetDialogue = null;
 				var target = GetTarget(parameter);
 				if (target)
 				{
-					off = target.GetComponent<Dialogue>();
+					targetDialogue = target.GetComponent<Dialogue>();
 				}
-				if (off)
+				if (targetDialogue)
 				{
-					actionQueue.AddToQueue(off.ResetToDescription);
+					actionQueue.AddToQueue(targetDialogue.ResetToDescription);
 				}
 				else
 				{
@@ -1092,27 +1090,27 @@ public class Dialogue : MonoBehaviour, ISaveable
 			else if (tag.IndexOf("deferDesc:", StringComparison.Ordinal) != -1)
 			{
 				parameter = tag.Substring("deferDesc:".Length, tag.Length - "deferDesc:".Length).Trim();
-				Dialogue off = null;
+				Dialogue targetDialogue = null;
 				var target = GetTarget(parameter);
 				if (target)
 				{
-					off = target.GetComponent<Dialogue>();
+					targetDialogue = target.GetComponent<Dialogue>();
 				}
 
-				if (off)
+				if (targetDialogue)
 				{
-					off.resetToDescOnUnfocus = true;
+					targetDialogue.resetToDescOnUnfocus = true;
 				}
 			}
 			else if (tag.IndexOf("unload:", StringComparison.Ordinal) != -1)
 			{
 				parameter = tag.Substring("unload:".Length, tag.Length - "unload:".Length).Trim();
-				var proxyToLoad =
+				var proxyToUnload =
 					SaveGroupProxy.all.Find(proxy => proxy.identifier == parameter);
 
-				if (proxyToLoad)
+				if (proxyToUnload)
 				{
-					actionQueue.AddToQueue(() => proxyToLoad.StreamOut());
+					actionQueue.AddToQueue(() => proxyToUnload.StreamOut());
 				}
 				else
 				{

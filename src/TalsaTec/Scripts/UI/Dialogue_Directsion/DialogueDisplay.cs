@@ -397,7 +397,7 @@ public class DialogueDisplay : MonoBehaviour, IPointerTap, IInputReceiver, IDrag
 		}
 	}
 
-	private void FadeOverrideTo(float alpha, float time = 0.5f){
+	private void FadeOverrideTo(float alpha, float time = defaultFadeSpeed){
 		
 		float startOverride = fadeOverride;
 		fadeTweenOverride.Set(
