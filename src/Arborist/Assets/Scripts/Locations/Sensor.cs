@@ -11,7 +11,7 @@ public class Sensor : MonoBehaviour
     public Event onPlayerStartedMoving;
     public Event onPlayerFinishedMoving;
     
-    private bool playerVisible;
+    private bool playerInRange;
     private Coroutine visibilityCheck;
     private bool visible;
     private Dialogue dialogue;
@@ -35,19 +35,19 @@ public class Sensor : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
-        playerVisible = true;
+        playerInRange = true;
         OnPlayerStartedMoving();
     }
 
     void OnTriggerExit(Collider other)
     {
-        playerVisible = false;
+        playerInRange = false;
         TryChangeVisibility(false);
     }
 
     void OnPlayerStartedMoving()
     {
-        if (!playerVisible)
+        if (!playerInRange)
             return;
         if (visibilityCheck != null)
             StopCoroutine(visibilityCheck);
@@ -64,7 +64,7 @@ public class Sensor : MonoBehaviour
 
     IEnumerator CheckVisibility()
     {
-        while (playerVisible)
+        while (playerInRange)
         {
             Vector3 pos = CameraRig.current.transform.position;
             var dir = Vector3.Normalize(raycastTarget.transform.position - pos);

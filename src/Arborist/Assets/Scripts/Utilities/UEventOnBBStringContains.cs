@@ -24,26 +24,26 @@ public class UEventOnBBStringContains : MonoBehaviour
         blackboard.runtimeInstance.onStringChanged -= OnStringChanged;
     }
 
-    private void OnStringChanged(string a, string value)
+    private void OnStringChanged(string changedKey, string value)
     {
-        if (a == key) CheckBBString(value);
+        if (changedKey == key) CheckBBString(value);
     }
 
     public void CheckBBString(string value)
     {
-        bool allChecksPassed = false;
+        bool anyMatched = false;
         foreach(var str in stringsToCompare)
         {
             Debug.Log(name + " testing if " + str + " is present in " + value);
             if(value.Contains(str))
             {
-                allChecksPassed = true;
+                anyMatched = true;
                 break;
             }
         }
-        Debug.Log($"{name} checking bb string {key} on bb {blackboard.runtimeInstance.name} for whether it contains value {value}? {allChecksPassed}");
+        Debug.Log($"{name} checking bb string {key} on bb {blackboard.runtimeInstance.name} for whether it contains value {value}? {anyMatched}");
         
-        if (allChecksPassed)
+        if (anyMatched)
         {
             eventOnMatch.Invoke();
         }

@@ -25,23 +25,23 @@ public class UEventOnBBStringEquals : MonoBehaviour
         blackboard.runtimeInstance.onStringChanged -= OnStringChanged;
     }
 
-    private void OnStringChanged(string a, string value)
+    private void OnStringChanged(string changedKey, string value)
     {
-        if (a == key) CheckBBString(value);
+        if (changedKey == key) CheckBBString(value);
     }
 
     public void CheckBBString(string value)
     {
-        bool allChecksPassed = false;
+        bool anyMatched = false;
         foreach(var str in stringsToCompare)
         {
             if(string.Equals(value, str, StringComparison.CurrentCultureIgnoreCase))
             {
-                allChecksPassed = true;
+                anyMatched = true;
                 break;
             }
         }
-        if(allChecksPassed)
+        if(anyMatched)
         {
             eventOnMatch.Invoke();
         }

@@ -15,13 +15,13 @@ public class UEventOnPlayerDepartedLoc : MonoBehaviour
         onPlayerCharInit = location.playerCharInitDependency;
     }
 
-    void OnCharacterDeparted(Character arrival)
+    void OnCharacterDeparted(Character character)
     {
         onPlayerCharInit.AddTemporaryObserver(() =>
         {
-            if (arrival == Player.current.character)
+            if (character == Player.current.character)
             {
-                onDeparted.Invoke(arrival);
+                onDeparted.Invoke(character);
             }
         });
     }
