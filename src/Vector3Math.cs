@@ -16,13 +16,13 @@ public static class float3Extensions
     [BurstCompatible]
     public static bool LineLineIntersection(out float3 intersection, float3 linePoint1, float3 lineVec1, float3 linePoint2, float3 lineVec2)
     {
-        float3 D = linePoint2 - linePoint1;
+        float3 offset = linePoint2 - linePoint1;
         float3 cross = math.cross(lineVec1, lineVec2);
-        float3 figure = math.cross(D, lineVec2);
-        if (math.abs(math.dot(D, cross)) < 0.0001f && math.lengthsq(cross) > 0.0001f)
+        float3 offsetCrossVec2 = math.cross(offset, lineVec2);
+        if (math.abs(math.dot(offset, cross)) < 0.0001f && math.lengthsq(cross) > 0.0001f)
         {
-            float x = math.dot(figure, cross) / math.lengthsq(cross);
-            intersection = linePoint1 + (lineVec1 * x);
+            float t = math.dot(offsetCrossVec2, cross) / math.lengthsq(cross);
+            intersection = linePoint1 + (lineVec1 * t);
             return true;
         }
         intersection = new float3(0, 0, 0);

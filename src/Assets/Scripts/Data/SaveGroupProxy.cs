@@ -155,9 +155,8 @@ public class SaveGroupProxy : MonoBehaviour
 
         target = handle.Result.GetComponent<SaveGroup>();
         
-        GameObject gameObject = handle.Result;
-        string nameText = handle.Result.name;
-        gameObject.name = nameText.Replace("(Clone)", "");
+        GameObject instance = handle.Result;
+        instance.name = instance.name.Replace("(Clone)", "");
         loading = false;
 
         Save();

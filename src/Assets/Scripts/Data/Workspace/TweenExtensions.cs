@@ -8,7 +8,7 @@ public static class TweenExtensions
 {
     public static Tween Move(this MonoBehaviour component, Transform transform, Vector3 from, Vector3 to, float duration)
     {
-        Tween tween = new Tween()
+        return new Tween()
         {
             duration = duration,
             onUpdated = (float time) =>
@@ -16,12 +16,11 @@ public static class TweenExtensions
                 transform.position = Vector3.LerpUnclamped(from, to, time);
             }
         };
-        return tween;
     }
     
     public static Tween Move(this MonoBehaviour component, Transform transform, Vector3[] pts, float duration)
     {
-        Tween tween = new Tween()
+        return new Tween()
         {
             duration = duration,
             onUpdated = (float time) =>
@@ -29,12 +28,11 @@ public static class TweenExtensions
                 transform.position = InterpolateAcrossPoints(pts, duration, time);
             }
         };
-        return tween;
     }
     
     public static Tween Move(this MonoBehaviour component, Transform transform, Spline spline, float duration)
     {
-        Tween tween = new Tween()
+        return new Tween()
         {
             duration = duration,
             onUpdated = (float time) =>
@@ -42,12 +40,11 @@ public static class TweenExtensions
                 transform.position = spline.EvaluatePosition(time);
             }
         };
-        return tween;
     }
 
     public static Tween Move(this MonoBehaviour component, Transform transform, SplineContainer spline, float fractionStart, float fractionEnd, float duration)
     {
-        Tween tween = new Tween()
+        return new Tween()
         {
             duration = duration,
             onUpdated = (float time) =>
@@ -55,12 +52,11 @@ public static class TweenExtensions
                 transform.position = spline.EvaluatePosition(fractionStart + (time * (fractionEnd - fractionStart)));
             }
         };
-        return tween;
     }
 
     public static Tween MoveLocal(this MonoBehaviour component, Transform transform, Vector3 from, Vector3 to, float duration)
     {
-        Tween tween = new Tween()
+        return new Tween()
         {
             duration = duration,
             onUpdated = (float time) =>
@@ -68,12 +64,11 @@ public static class TweenExtensions
                 transform.localPosition = Vector3.LerpUnclamped(from, to, time);
             }
         };
-        return tween;
     }
 
     public static Tween MoveLocal(this MonoBehaviour component, Transform transform, Vector3[] pts, float duration)
     {
-        Tween tween = new Tween()
+        return new Tween()
         {
             duration = duration,
             onUpdated = (float time) =>
@@ -81,12 +76,11 @@ public static class TweenExtensions
                 transform.localPosition = InterpolateAcrossPoints(pts, duration, time);
             }
         };
-        return tween;
     }
     
     public static Tween Rotate(this MonoBehaviour component, Transform transform, Quaternion from, Quaternion to, float duration)
     {
-        Tween tween = new Tween()
+        return new Tween()
         {
             duration = duration,
             onUpdated = (float time) =>
@@ -94,12 +88,11 @@ public static class TweenExtensions
                 transform.rotation = Quaternion.SlerpUnclamped(from, to, time);
             }
         };
-        return tween;
     }
 
     public static Tween RotateLocal(this MonoBehaviour component, Transform transform, Quaternion from, Quaternion to, float duration)
     {
-        Tween tween = new Tween()
+        return new Tween()
         {
             duration = duration,
             onUpdated = (float time) =>
@@ -107,16 +100,14 @@ public static class TweenExtensions
                 transform.localRotation = Quaternion.SlerpUnclamped(from, to, time);
             }
         };
-        return tween;
     }
 
     public static Tween Tween(this MonoBehaviour component, UnityAction<float> onValueUpdated, float from, float to, float duration)
     {
-        Tween tween = new Tween()
+        return new Tween()
         {
             duration = duration, onUpdated = (float time) => { onValueUpdated.Invoke(Mathf.LerpUnclamped(from, to, time)); }
         };
-        return tween;
     }
 
     private static Vector3 InterpolateAcrossPoints(IReadOnlyList<Vector3> pts, float duration, float time)
