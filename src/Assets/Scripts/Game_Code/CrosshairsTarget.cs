@@ -5,7 +5,7 @@ using UnityEngine.InputSystem;
 
 public class CrosshairsTarget : MonoBehaviour
 {
-    static readonly int inHash = Animator.StringToHash("In");
+    static readonly int inHash = Animator.StringToHash(buttonInParam);
     const string buttonInParam = "In";
     public Animator animator;
 

@@ -114,7 +114,7 @@ public class InputRaycaster : MonoBehaviour
                     }
                 }
                 else if (dragTarget != null
-                    && (object)startedDraggingTarget == dragTarget
+                    && startedDraggingTarget == dragTarget
                     && (Mathf.Abs(viewportDeltaFromStart.x) > dragThreshold || Mathf.Abs(viewportDeltaFromStart.y) > dragThreshold))
                 {
                     draggingTarget = dragTarget;

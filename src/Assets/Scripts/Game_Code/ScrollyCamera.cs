@@ -38,9 +38,9 @@ public class Crosshairs : MonoBehaviour, ISaveable
     {
         if(InputRaycaster.current.input.pointer.press.IsInProgress())
         {
-            IPointerTap dragTarget = null;
-            InputRaycaster.current.CastRayAt(InputRaycaster.current.lastPointerPos, ref dragTarget, InputRaycaster.current.mask);
-            if (dragTarget == null)
+            IPointerTap tapTarget = null;
+            InputRaycaster.current.CastRayAt(InputRaycaster.current.lastPointerPos, ref tapTarget, InputRaycaster.current.mask);
+            if (tapTarget == null)
             {
                 var screenPos = InputRaycaster.current.lastPointerPos;
                 destination = mainCam.ScreenToWorldPoint(screenPos);

@@ -6,7 +6,7 @@ using UnityEngine.InputSystem;
 public class CameraRig : MonoBehaviour, ISaveable
 {
     [NonSerialized] public float rotDuration = 0.5f;
-    [NonSerialized] public float focusDuration = 0.75f;
+    [NonSerialized] public float focusDuration = moveDuration;
     Tween rotTween = new Tween();
 
     const float heightBuffer = 0.1f; // relative to the height of the fov lines
@@ -86,9 +86,9 @@ public class CameraRig : MonoBehaviour, ISaveable
         
         float minDist = focus.curWidth / vpMaxAtDistance.x;
 
-        Vector3 slerpedRotation = dirNormalized;
-        slerpedRotation.y = 0;
-        slerpedRotation = slerpedRotation.normalized;
+        Vector3 flatDir = dirNormalized;
+        flatDir.y = 0;
+        flatDir = flatDir.normalized;
 
         float distScale = Mathf.Max(minDist, minDistance);
 
@@ -103,12 +103,12 @@ public class CameraRig : MonoBehaviour, ISaveable
             currentMaxHeight = vpMaxAtDistance.y * distScale * 2;
         }
         
-        var newDisplayPos = focus.transform.position + slerpedRotation * distScale;
+        var newCamPos = focus.transform.position + flatDir * distScale;
         float altitudeOffset = currentMaxHeight * 0.5f - maxHeight * 0.5f;
-        newDisplayPos.y -= altitudeOffset;
+        newCamPos.y -= altitudeOffset;
         
-        MoveToPos(mainCam.transform, newDisplayPos, focusDuration);
-        RotCameraToQuat(Quaternion.LookRotation(-slerpedRotation, Vector3.up));
+        MoveToPos(mainCam.transform, newCamPos, focusDuration);
+        RotCameraToQuat(Quaternion.LookRotation(-flatDir, Vector3.up));
 
         focusedDisplay = focus;
         onFocusedDialogueDisplay.Raise(focusedDisplay);
@@ -130,13 +130,13 @@ public class CameraRig : MonoBehaviour, ISaveable
 
     public void OnCharacterChanged()
     {
-        Location current = Player.current.character.location;
-        RecenterOnLocation(current);
+        Location location = Player.current.character.location;
+        RecenterOnLocation(location);
         moveTween.Cancel();
         rotTween.Cancel();
         mainCam.transform.localPosition = Vector3.zero;
         mainCam.transform.rotation = unfocusedRot;
-        Debug.Log($"Camera rotation set to {unfocusedRot} based on location {current.name}");
+        Debug.Log($"Camera rotation set to {unfocusedRot} based on location {location.name}");
     }
 
     public void RecenterOnLocation(Location target)
@@ -233,23 +233,23 @@ public class CameraRig : MonoBehaviour, ISaveable
 
     public string SaveToJson()
     {
-        var obj = new SaveData();
-        obj.unfocusedRot = unfocusedRot;
-        obj.currentRot = mainCam.transform.eulerAngles;
-        obj.currentBackgroundColor = currentBackgroundColor;
+        var saveData = new SaveData();
+        saveData.unfocusedRot = unfocusedRot;
+        saveData.currentRot = mainCam.transform.eulerAngles;
+        saveData.currentBackgroundColor = currentBackgroundColor;
 
-        return JsonUtility.ToJson(obj);
+        return JsonUtility.ToJson(saveData);
     }
 
     public bool loading { get; set; }
     
     public void Load(string json)
     {
-        var obj = JsonUtility.FromJson<SaveData>(json);
-        mainCam.transform.eulerAngles = obj.currentRot;
-        unfocusedRot = obj.unfocusedRot;
-        mainCam.backgroundColor = backgroundColors[obj.currentBackgroundColor].color;
-        currentBackgroundColor = obj.currentBackgroundColor;
+        var saveData = JsonUtility.FromJson<SaveData>(json);
+        mainCam.transform.eulerAngles = saveData.currentRot;
+        unfocusedRot = saveData.unfocusedRot;
+        mainCam.backgroundColor = backgroundColors[saveData.currentBackgroundColor].color;
+        currentBackgroundColor = saveData.currentBackgroundColor;
     }
 
     public string path { get; set; }

@@ -47,9 +47,9 @@ public class RotateCameraOnInput : MonoBehaviour
             Vector2 swipeVector = InputRaycaster.current.input.pointer.delta.ReadValue<Vector2>();
             swipeVector *= 0.1f;
             Quaternion moveRotation = Quaternion.Euler(swipeVector.y * -rotSpeed, swipeVector.x * rotSpeed, 0) ;
-            Vector3 nextRotation = ghost.TransformDirection(moveRotation * Vector3.forward);
-            Quaternion nextLookRotation = Quaternion.LookRotation(nextRotation);
-            if (Mathf.Abs(Vector3.Dot(nextRotation, Vector3.up)) > vertDotMin) // prevent flipping over into the upside-down orientation
+            Vector3 nextForward = ghost.TransformDirection(moveRotation * Vector3.forward);
+            Quaternion nextLookRotation = Quaternion.LookRotation(nextForward);
+            if (Mathf.Abs(Vector3.Dot(nextForward, Vector3.up)) > vertDotMin) // prevent flipping over into the upside-down orientation
             {
                 return;
             }

@@ -53,29 +53,29 @@ public class Environment : MonoBehaviour, ISaveable
 
     public string SaveToJson()
     {
-        var obj = new SaveData();
-        obj.alteredParamKeys = new string[alteredAudioParams.Count];
-        obj.alteredParamValues = new float[alteredAudioParams.Count];
+        var saveData = new SaveData();
+        saveData.alteredParamKeys = new string[alteredAudioParams.Count];
+        saveData.alteredParamValues = new float[alteredAudioParams.Count];
         int index = 0;
         foreach (var param in alteredAudioParams)
         {
-            obj.alteredParamKeys[index] = param.Key;
-            obj.alteredParamValues[index] = param.Value;
+            saveData.alteredParamKeys[index] = param.Key;
+            saveData.alteredParamValues[index] = param.Value;
             index++;
         }
 
-        return JsonUtility.ToJson(obj);
+        return JsonUtility.ToJson(saveData);
     }
 
     public bool loading { get; set; }
     
     public void Load(string json)
     {
-        var obj = JsonUtility.FromJson<SaveData>(json);
-        for (int i = 0; i < obj.alteredParamKeys.Length; i++)
+        var saveData = JsonUtility.FromJson<SaveData>(json);
+        for (int i = 0; i < saveData.alteredParamKeys.Length; i++)
         {
-            alteredAudioParams.Add(obj.alteredParamKeys[i], obj.alteredParamValues[i]);
-            mainMixer.SetFloat(obj.alteredParamKeys[i], obj.alteredParamValues[i]);
+            alteredAudioParams.Add(saveData.alteredParamKeys[i], saveData.alteredParamValues[i]);
+            mainMixer.SetFloat(saveData.alteredParamKeys[i], saveData.alteredParamValues[i]);
         }
     }
 
